@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using Csla;
-using CALLAREL.Common.Classes;
 using CALLAREL.Common.Modules.Security.Library;
 using GardeTro.Dal;
 using GardeTro.Library.CslaBaseTypes;
@@ -229,15 +228,14 @@ namespace GardeTro.Library
         {
         }
         /// <summary>
-        /// branchId is passed only to Create, and the Create handler below takes no arguments.
+        /// branchId is passed to Create.
         /// </summary>
         public static async Task<MenuCardEdit> NewMenuCardAsync(int branchId, IDataPortal<MenuCardEdit> dataPortal)
         {
             return await dataPortal.CreateAsync(branchId);
         }
         /// <summary>
-        /// The portal receives both branchId and menuCardId, but the Fetch handler shown takes only
-        /// a menuCardId plus the injected DAL.
+        /// The portal receives both branchId and menuCardId, as the Fetch handler takes them.
         /// </summary>
         public static async Task<MenuCardEdit> GetMenuCardAsync(int branchId, int menuCardId, IDataPortal<MenuCardEdit> dataPortal)
         {
@@ -267,12 +265,12 @@ namespace GardeTro.Library
         /// </summary>
         [Create]
         [RunLocal]
-        void Create()
+        void Create(int branchId)
         {
             BusinessRules.CheckRules();
         }
         [Fetch]
-        void Fetch(int menuCardId, [Inject] IMenuCardDal dal)
+        void Fetch(int branchId, int menuCardId, [Inject] IMenuCardDal dal)
         {
             var data = dal.Fetch(menuCardId);
             // BypassPropertyChecks lets the values load without running rules or authorization for
@@ -378,22 +376,22 @@ namespace GardeTro.Library
         }
 
         /// <summary>
-        /// The block is empty, so saving an object marked for deletion makes no DAL call.
+        /// Saving an object marked for deletion deletes it by its id.
         /// </summary>
         [DeleteSelf]
         void DeleteSelf([Inject] IMenuCardDal dal)
         {
             using (BypassPropertyChecks)
             {
+                dal.Delete(MenuCardId);
             }
         }
 
         /// <summary>
-        /// This path is reached through DeleteMenuCardAsync. The branchId it is given is not part
-        /// of this handler's parameters.
+        /// This path is reached through DeleteMenuCardAsync with the branchId and the menuCardId.
         /// </summary>
         [Delete]
-        void Delete(int menuCardId, [Inject] IMenuCardDal dal)
+        void Delete(int branchId, int menuCardId, [Inject] IMenuCardDal dal)
         {
             dal.Delete(menuCardId);
         }

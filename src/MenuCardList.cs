@@ -11,8 +11,7 @@ namespace GardeTro.Library
     public class MenuCardList : ReadOnlyListBase<MenuCardList, MenuCardInfo>
     {
         /// <summary>
-        /// branchid is passed to the portal, but the Fetch handler below takes only injected
-        /// arguments.
+        /// branchid is passed to the portal and taken by the Fetch handler below.
         /// </summary>
         public static async Task<MenuCardList> GetMenuCardListAsync(int branchid, IDataPortal<MenuCardList> dataPortal)
         {
@@ -39,7 +38,7 @@ namespace GardeTro.Library
         // This is the server-side data access code - it is safe to reference DAL assemblies
 
         [Fetch]
-        void Fetch([Inject] IMenuCardDal dal, [Inject] IChildDataPortal<MenuCardInfo> dataPortal)
+        void Fetch(int branchid, [Inject] IMenuCardDal dal, [Inject] IChildDataPortal<MenuCardInfo> dataPortal)
         {
             // LoadListMode allows Add on a read-only list and suppresses change notifications
             // during the load.

@@ -122,15 +122,14 @@ namespace GardeTro.Library
             return CachedList;
         }
         /// <summary>
-        /// Takes a userId. The parameterless CacheList calls pass no criteria, so they need a Fetch
-        /// handler that matches them.
+        /// Takes no criteria, as the parameterless CacheList calls pass none, and loads all roles.
         /// </summary>
         [Fetch]
-        private void Fetch(int userId, [Inject] IRoleDal dal)
+        private void Fetch([Inject] IRoleDal dal)
         {
             using (LoadListMode)
             {
-                foreach (var dto in dal.Fetch(userId))
+                foreach (var dto in dal.Fetch())
                     Add(new NameValuePair(dto.RoleId, dto.RoleName));
             }
         }

@@ -130,7 +130,7 @@ public class ResetPassword : BusinessBase<ResetPassword>
     /// </summary>
     [Create]
     [RunLocal]
-    void Create(IResetPassAttrib resetPassAttrib, string username)
+    void Create([Inject] IResetPassAttrib resetPassAttrib, string username)
     {
 
        

@@ -126,14 +126,14 @@ namespace GardeTro.Library.Admin
 
         /// <summary>
         /// Rule that fails when another item in the same parent list has this RoleId. The parent is
-        /// cast to RoleEditList; with no parent, nothing is checked and the rule passes.
+        /// cast to RoleEditBindingList; with no parent, nothing is checked and the rule passes.
         /// </summary>
         public class NoDuplicates : BusinessRule
         {
             protected override void Execute(IRuleContext context)
             {
                 var me = (RoleEdit)context.Target;
-                var list = (RoleEditList)me.Parent;
+                var list = (RoleEditBindingList)me.Parent;
                 if (list !=null)
                 {
                     foreach (var item in list)

@@ -96,13 +96,13 @@ namespace GardeTro.Library.Admin
         #region Data Access
 
         [Fetch]
-        private void Fetch(string username, [Inject] IRoleDal dal, [Inject] IChildDataPortal<RoleEdit> dataPortal)
+        private void Fetch([Inject] IRoleDal dal, [Inject] IChildDataPortal<RoleEdit> dataPortal)
         {
             // LoadListMode holds back list-changed notifications while the fetched children are
             // added.
             using (LoadListMode)
             {
-                var items = dal.Fetch(username);
+                var items = dal.Fetch();
                 foreach (var item in items)
                 {
                     Add(dataPortal.FetchChild(item));

@@ -69,9 +69,9 @@ namespace GardeTro.Library.Admin
 
     #region Factory Methods
 
-    public static async Task<RoleMenus> GetRoleMenusAsync([Inject] IDataPortal<RoleMenus> dataPortal)
+    public static async Task<RoleMenus> GetRoleMenusAsync(string loginname, int role2edit, [Inject] IDataPortal<RoleMenus> dataPortal)
     {
-      return await dataPortal.FetchAsync();
+      return await dataPortal.FetchAsync(loginname, role2edit);
     }
 
     #endregion
@@ -116,9 +116,9 @@ namespace GardeTro.Library.Admin
     }
     #endregion
 
-    public static RoleMenus GetRoles([Inject] IDataPortal<RoleMenus> dataPortal)
+    public static RoleMenus GetRoles(string loginname, int role2edit, [Inject] IDataPortal<RoleMenus> dataPortal)
     {
-      return dataPortal.Fetch();
+      return dataPortal.Fetch(loginname, role2edit);
     }
   }
 }

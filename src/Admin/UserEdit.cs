@@ -196,11 +196,12 @@ namespace GardeTro.Library.Admin
     }
 
     /// <summary>
-    /// Rule that checks for duplicate roles exists below but is not registered here.
+    /// Registers the rule that checks for duplicate roles on the role list property.
     /// </summary>
     protected override void AddBusinessRules()
     {
       base.AddBusinessRules();
+      BusinessRules.AddRule(new NoDuplicateResource { PrimaryProperty = UserRolesProperty });
     }
     #endregion
 
@@ -412,7 +413,7 @@ namespace GardeTro.Library.Admin
     }
 
     /// <summary>
-    /// Deletes by id only; roles are not removed on this path.
+    /// Deletes by id only; the data layer removes the user's roles with the user.
     /// </summary>
     [Delete]
     private void Delete(int id, [Inject] IUserEditDal dal)

@@ -44,6 +44,13 @@ namespace GardeTro.Library.Admin
     #endregion
 
     #region Server side code
+    [Create]
+    [RunLocal]
+    private void Create(int id)
+    {
+      UserId = id;
+    }
+
     // called to check whether the user exists in the database
     [Execute]
     private void Execute([Inject] IUserEditDal dal)

@@ -110,12 +110,16 @@ namespace GardeTro.Library.Admin
     #region Data Access
 
     /// <summary>
-    /// Leaves RoleId zero and CreatedBy empty; the createdBy argument is not stored.
+    /// Leaves RoleId zero and stores the createdBy argument.
     /// </summary>
     [CreateChild]
     private void Create(string createdBy)
     {
       Console.WriteLine("User Role: Inside create");
+      using (BypassPropertyChecks)
+      {
+        CreatedBy = createdBy;
+      }
       BusinessRules.CheckRules();
     }
 
@@ -169,6 +173,24 @@ namespace GardeTro.Library.Admin
         };
         dal.Insert(data);
       }
+    }
+
+    /// <summary>
+    /// Used when the parent deletes the user and passes itself.
+    /// </summary>
+    [DeleteSelfChild]
+    private void DeleteSelf(UserEdit user, [Inject] IUserRoleDal dal)
+    {
+      DeleteSelf(user.UserId, dal);
+    }
+
+    /// <summary>
+    /// Used on update, where the parent passes only its id.
+    /// </summary>
+    [DeleteSelfChild]
+    private void DeleteSelf(int userid, [Inject] IUserRoleDal dal)
+    {
+      dal.Delete(userid, RoleId);
     }
     #endregion
   }

@@ -22,9 +22,8 @@ namespace GardeTro.Library.Security
                 // authenticate user
 
                 var credentials = dal.Create(username!, password);
-                // The fetched identity is not assigned to applicationContext.User here; only the
-                // event is raised.
                 var identity = await dataPortal.FetchAsync(credentials);
+                applicationContext.User = identity.GetPrincipal(new ClaimsIdentity());
 
                 if (NewUser != null)
                     NewUser();
