@@ -11,7 +11,7 @@ namespace GardeTro.Library.Admin;
 /// Kill Session
 /// </summary>
 [Serializable]
-public class KillSession : BusinessBase<KillSession>
+public class KillSession : CslaBaseTypes.BusinessBase<KillSession>
 {
     #region Properties
 

@@ -15,7 +15,7 @@ namespace GardeTro.Library.Admin;
 /// ResetPasswordCommand.
 /// </summary>
 [Serializable]
-public class ResetPassword : BusinessBase<ResetPassword>
+public class ResetPassword : CslaBaseTypes.BusinessBase<ResetPassword>
 {
 
     #region Properties
