@@ -12,7 +12,7 @@ public class RoleTests : LibraryTest
     {
         var mine = await RoleList.GetRoleListAsync("admin", Portal<RoleList>());
         Assert.Equal(2, mine.Count);
-        Assert.True(mine.Any(r => r.Value == Roles.Administrator));
+        Assert.Contains(mine, r => r.Value == Roles.Administrator);
 
         RoleList.InvalidateCache();
         Assert.Throws<InvalidOperationException>(() => RoleList.GetCachedList());
@@ -53,7 +53,7 @@ public class RoleTests : LibraryTest
         stored.RoleName = Unique("Runner");
         roles = await roles.SaveAsync();
         Assert.Equal(stored.RoleName,
-            (await RoleList.CacheListAsync(Portal<RoleList>())).GetItemByKey(added.RoleId).Value);
+            (await RoleList.CacheListAsync(Portal<RoleList>())).GetItemByKey(added.RoleId)!.Value);
 
         roles.Remove(added.RoleId);
         Assert.True(roles.IsDirty);

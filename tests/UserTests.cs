@@ -31,6 +31,7 @@ public class UserTests : LibraryTest
         var user = await NewUserAsync();
         user.UserRolesCollection.Add(NewRole(Roles.Clerk));
         var support = ChildPortal<UserRole>().CreateChild("admin");
+        Assert.Equal("none", support.RoleName);
         support.RoleId = RoleId(Roles.Support);
         user.UserRolesCollection.Add(support);
         Assert.True(user.IsValid);
@@ -89,5 +90,6 @@ public class UserTests : LibraryTest
         SignInAs(Roles.Support);
         await Assert.ThrowsAsync<SecurityException>(() => UserEdit.NewUserAsync("clerk", Portal<UserEdit>()));
         await Assert.ThrowsAsync<SecurityException>(() => UserEdit.DeleteUserAsync(1, Portal<UserEdit>()));
+        Assert.Throws<SecurityException>(() => NewRole(Roles.Clerk));
     }
 }
