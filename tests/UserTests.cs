@@ -45,12 +45,14 @@ public class UserTests : LibraryTest
         Assert.All(fetched.UserRolesCollection, r => Assert.Equal("admin", r.CreatedBy));
 
         fetched.UserRolesCollection.Remove(RoleId(Roles.Clerk));
+        fetched.UserRolesCollection.Add(NewRole(Roles.Administrator));
         fetched.Lastname = "Lim";
         fetched = await fetched.SaveAsync();
         var again = UserEdit.GetUser(user.UserId, Portal<UserEdit>());
         Assert.Equal("Lim", again.Lastname);
         Assert.False(again.UserRolesCollection.Contains(RoleId(Roles.Clerk)));
         Assert.True(again.UserRolesCollection.Contains(RoleId(Roles.Support)));
+        Assert.True(again.UserRolesCollection.Contains(RoleId(Roles.Administrator)));
 
         again.Delete();
         await again.SaveAsync();
