@@ -188,16 +188,16 @@ public class ResetPasswordDal(string connectionString) : PgDal(connectionString)
         var result = new ResetPasswordDto { LogId = item.LogId, LogName = item.LogName };
         var found = Query(
             "UPDATE users SET password = @password, hash = @hash, modified_by = @mb WHERE login_name = @login "
-            + "RETURNING is_active, user_type", r => (r.GetBoolean(0), r.GetInt32(1)),
+            + "RETURNING user_id, user_type", r => (r.GetInt32(0), r.GetInt32(1)),
             Args("password,hash,mb,login", item.Password, item.Hash, item.ModifiedBy, item.LogId));
-        if (found is not [var (active, type)])
+        if (found is not [var (userId, type)])
         {
-            result.LogUID = (int)RESETPASSRESULTS.UnknownLogin;
+            result.LStatus = (int)RESETPASSRESULTS.UnknownLogin;
             return result;
         }
-        result.LStatus = active ? 1 : 0;
+        result.LogUID = userId;
         result.LogLevel = type;
-        result.LogUID = (int)RESETPASSRESULTS.PasswordReset;
+        result.LStatus = (int)RESETPASSRESULTS.PasswordReset;
         return result;
     }
 }

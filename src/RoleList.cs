@@ -12,9 +12,14 @@ namespace GardeTro.Library
     {
         #region Cache mgmt
         /// <summary>
-        /// One static cache per process, shared by every caller and every login name.
+        /// One static cache per process, shared by every caller.
         /// </summary>
         private static RoleList CachedList;
+
+        /// <summary>
+        /// The login name the cached list was loaded for; null when it holds all roles.
+        /// </summary>
+        private static string CachedLoginName;
 
         public static void InvalidateCache()
         {
@@ -22,9 +27,10 @@ namespace GardeTro.Library
             CachedList = null;
         }
 
-        internal static void SetCache(RoleList list)
+        internal static void SetCache(RoleList list, string loginname = null)
         {
             CachedList = list;
+            CachedLoginName = loginname;
         }
 
         internal static bool IsCached
@@ -86,35 +92,32 @@ namespace GardeTro.Library
         /// </summary>
         public static async Task<RoleList> CacheListAsync(IDataPortal<RoleList> dataPortal)
         {
-            // use cached list if available
-            if (!IsCached)
+            // use cached list if available and not loaded for one login
+            if (!IsCached || CachedLoginName != null)
             {
                 // cache not set, so load data
                 SetCache(await dataPortal.FetchAsync());
             }
-            // When a list is already cached it is returned as is, even if it was loaded for a
-            // different login.
             return CachedList;
         }
         /// <summary>
-        /// The login name is used only when the cache is empty. A later call for another login
-        /// still gets the first cached list.
+        /// The cached list is reloaded when it was loaded for another login, or for all roles.
         /// </summary>
         public static async Task<RoleList> CacheListAsync(string loginname, IDataPortal<RoleList> dataPortal)
         {
-            // use cached list if available
-            if (!IsCached)
+            // use cached list if available for this login
+            if (!IsCached || CachedLoginName != loginname)
             {
                 // cache not set, so load data
-                SetCache(await dataPortal.FetchAsync(loginname));
+                SetCache(await dataPortal.FetchAsync(loginname), loginname);
             }
             return CachedList;
         }
 
         public static RoleList CacheList(IDataPortal<RoleList> dataPortal)
         {
-            // use cached list if available
-            if (!IsCached)
+            // use cached list if available and not loaded for one login
+            if (!IsCached || CachedLoginName != null)
             {
                 // cache not set, so load data
                 SetCache(dataPortal.Fetch());

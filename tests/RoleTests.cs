@@ -22,6 +22,9 @@ public class RoleTests : LibraryTest
         Assert.True(all.Count >= 4);
         Assert.Equal(all[0].Key, RoleList.DefaultRole());
         Assert.True(all.ContainsKey(RoleList.DefaultRole()));
+        Assert.Equal(2, (await RoleList.CacheListAsync("admin", Portal<RoleList>())).Count);
+        Assert.Empty(await RoleList.CacheListAsync("nobody", Portal<RoleList>()));
+        Assert.Equal(all.Count, RoleList.CacheList(Portal<RoleList>()).Count);
 
         RoleTypeList.InvalidateCache();
         var types = await RoleTypeList.CacheListAsync(Portal<RoleTypeList>());
@@ -54,6 +57,10 @@ public class RoleTests : LibraryTest
         roles = await roles.SaveAsync();
         Assert.Equal(stored.RoleName,
             (await RoleList.CacheListAsync(Portal<RoleList>())).GetItemByKey(added.RoleId)!.Value);
+        roles.GetRoleById(added.RoleId)!.RoleType = 3;
+        roles = await roles.SaveAsync();
+        roles = RoleEditBindingList.GetRoles(Portal<RoleEditBindingList>());
+        Assert.Equal(3, roles.GetRoleById(added.RoleId)!.RoleType);
 
         roles.Remove(added.RoleId);
         Assert.True(roles.IsDirty);
@@ -87,10 +94,14 @@ public class RoleTests : LibraryTest
     [Fact]
     public async Task OnlyAdministratorsEditRoles()
     {
+        SignInAs(Roles.Administrator);
+        var added = ChildPortal<RoleEdit>().CreateChild(1, "clerk");
         SignInAs(Roles.CALLARELSystemUsers);
         var roles = await RoleEditBindingList.GetRolesAsync(Portal<RoleEditBindingList>());
         Assert.Throws<SecurityException>(() => roles[0].RoleName = "Renamed");
-        roles.Add(ChildPortal<RoleEdit>().CreateChild(1, "clerk"));
+        Assert.Throws<SecurityException>(() => roles[0].RoleType = 3);
+        Assert.Throws<SecurityException>(() => ChildPortal<RoleEdit>().CreateChild(1, "clerk"));
+        roles.Add(added);
         await Assert.ThrowsAsync<SecurityException>(() => roles.SaveAsync());
     }
 }

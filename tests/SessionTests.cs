@@ -1,4 +1,5 @@
 using System.Security.Claims;
+using CALLAREL.Common.Modules.Security.Library;
 using Csla.Security;
 using GardeTro.Dal;
 using GardeTro.Library.Admin;
@@ -112,16 +113,17 @@ public class SessionTests : LibraryTest
         Assert.False(reset.IsValid);
         reset.LogId = user.LoginName;
         reset = await ResetPassword.ResetPasswordAsync(reset, Portal<ResetPasswordCommand>());
-        Assert.Equal(0, reset.LogUID);
-        Assert.Equal(1, reset.LStatus);
-        Assert.False(string.IsNullOrEmpty(reset.ResetPassMsg));
+        Assert.Equal(user.UserId, reset.LogUID);
+        Assert.Equal((int)RESETPASSRESULTS.PasswordReset, reset.LStatus);
+        Assert.Equal(ExceptionMsgDictionary.GetResetPassStatusMsg(RESETPASSRESULTS.PasswordReset), reset.ResetPassMsg);
         Assert.True((await LoginAsync(user.LoginName, reset.LU, new ClaimsIdentity())).Identity!.IsAuthenticated);
 
         var other = await ResetPassword.NewResetPasswordAsync("admin", Portal<ResetPassword>());
         Assert.NotEqual(reset.LU, other.LU);
         other.LogId = "nobody";
         other = await ResetPassword.ResetPasswordAsync(other, Portal<ResetPasswordCommand>());
-        Assert.NotEqual(0, other.LogUID);
+        Assert.Equal((int)RESETPASSRESULTS.UnknownLogin, other.LStatus);
+        Assert.Equal(ExceptionMsgDictionary.GetResetPassStatusMsg(RESETPASSRESULTS.UnknownLogin), other.ResetPassMsg);
         Assert.False((await LoginAsync(user.LoginName, "wrong", new ClaimsIdentity())).Identity!.IsAuthenticated);
     }
 }

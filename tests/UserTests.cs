@@ -54,6 +54,10 @@ public class UserTests : LibraryTest
         Assert.True(again.UserRolesCollection.Contains(RoleId(Roles.Support)));
         Assert.True(again.UserRolesCollection.Contains(RoleId(Roles.Administrator)));
 
+        again.UserType = 2;
+        again = await again.SaveAsync();
+        Assert.Equal(2, UserEdit.GetUser(user.UserId, Portal<UserEdit>()).UserType);
+
         again.Delete();
         await again.SaveAsync();
         Assert.False(await UserEdit.ExistsAsync(user.UserId, Portal<UserExistsCommand>()));
@@ -93,5 +97,7 @@ public class UserTests : LibraryTest
         await Assert.ThrowsAsync<SecurityException>(() => UserEdit.NewUserAsync("clerk", Portal<UserEdit>()));
         await Assert.ThrowsAsync<SecurityException>(() => UserEdit.DeleteUserAsync(1, Portal<UserEdit>()));
         Assert.Throws<SecurityException>(() => NewRole(Roles.Clerk));
+        SignInAs(Roles.CALLARELSystemUsers);
+        Assert.Equal("admin", NewRole(Roles.Clerk).CreatedBy);
     }
 }

@@ -112,11 +112,11 @@ namespace GardeTro.Library.Admin
             this.LStatus = resetresult.LStatus;
             this.LogUID = resetresult.LogUID;
             this.LogLevel = resetresult.LogLevel;
-            // LogUID from the result is cast to RESETPASSRESULTS to pick the message, so it must
+            // LStatus from the result is cast to RESETPASSRESULTS to pick the message, so it must
             // hold a value of that enum.
             this.ResetPassMsg = 
                 CALLAREL.Common.Modules.Security.Library.ExceptionMsgDictionary.
-                GetResetPassStatusMsg((CALLAREL.Common.Modules.Security.Library.RESETPASSRESULTS)resetresult.LogUID);
+                GetResetPassStatusMsg((CALLAREL.Common.Modules.Security.Library.RESETPASSRESULTS)resetresult.LStatus);
             // The data portal returns this instance to the caller, which is how the results reach
             // it.
             return this;

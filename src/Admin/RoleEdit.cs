@@ -60,9 +60,7 @@ namespace GardeTro.Library.Admin
         public int RoleType
         {
             get { return GetProperty(RoleTypeProperty); }
-            // LoadProperty: assigning RoleType skips authorization and rules and leaves IsDirty
-            // unchanged, unlike RoleName.
-            set { LoadProperty(RoleTypeProperty, value); }
+            set { SetProperty(RoleTypeProperty, value); }
         }
 
         /// <summary>

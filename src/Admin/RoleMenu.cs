@@ -205,15 +205,18 @@ namespace GardeTro.Library.Admin
         {
             using (BypassPropertyChecks)
             {
-                // Only the role, menu and creator are sent; the MakeAvailable flag itself is not
-                // part of the dto.
+                // Only the role, menu and creator are sent, and only when MakeAvailable is true,
+                // as in Update.
                 var item = new RoleMenuDto()
                 {
                     RoleId = this.RoleId,
                     MenuId = this.MenuId,
                     CreatedBy = this.CreatedBy
                 };
-                dal.Insert(item);
+                if (MakeAvailable)
+                {
+                    dal.Insert(item);
+                }
             }
         }
 

@@ -108,9 +108,7 @@ namespace GardeTro.Library.Admin
     public int UserType
     {
       get { return GetProperty(UserTypeProperty); }
-      // Uses LoadProperty even in the public setter, so changes here do not mark the object dirty
-      // or run rules.
-      set { LoadProperty(UserTypeProperty, value); }
+      set { SetProperty(UserTypeProperty, value); }
     }
 
     /// <summary>

@@ -94,15 +94,10 @@ namespace GardeTro.Library.Admin
     [ObjectAuthorizationRules]
     public static void AddObjectAuthorizationRules()
     {
-      BusinessRules.AddRule(typeof(UserRole), new IsInRole(AuthorizationActions.CreateObject, Roles.Administrator));
-      BusinessRules.AddRule(typeof(UserRole), new IsInRole(AuthorizationActions.DeleteObject, Roles.Administrator));
-      BusinessRules.AddRule(typeof(UserRole), new IsInRole(AuthorizationActions.EditObject, Roles.Administrator));
-      BusinessRules.AddRule(typeof(UserRole), new IsInRole(AuthorizationActions.GetObject, Roles.Administrator));
-
-      BusinessRules.AddRule(typeof(UserRole), new IsInRole(AuthorizationActions.CreateObject, Roles.CALLARELSystemUsers));
-      BusinessRules.AddRule(typeof(UserRole), new IsInRole(AuthorizationActions.DeleteObject, Roles.CALLARELSystemUsers));
-      BusinessRules.AddRule(typeof(UserRole), new IsInRole(AuthorizationActions.EditObject, Roles.CALLARELSystemUsers));
-      BusinessRules.AddRule(typeof(UserRole), new IsInRole(AuthorizationActions.GetObject, Roles.CALLARELSystemUsers));
+      BusinessRules.AddRule(typeof(UserRole), new IsInRole(AuthorizationActions.CreateObject, Roles.Administrator, Roles.CALLARELSystemUsers));
+      BusinessRules.AddRule(typeof(UserRole), new IsInRole(AuthorizationActions.DeleteObject, Roles.Administrator, Roles.CALLARELSystemUsers));
+      BusinessRules.AddRule(typeof(UserRole), new IsInRole(AuthorizationActions.EditObject, Roles.Administrator, Roles.CALLARELSystemUsers));
+      BusinessRules.AddRule(typeof(UserRole), new IsInRole(AuthorizationActions.GetObject, Roles.Administrator, Roles.CALLARELSystemUsers));
 
     }
     #endregion

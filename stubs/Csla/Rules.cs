@@ -91,12 +91,14 @@ public class BusinessRules
 
     internal BusinessRules(Core.BusinessBase target) => _target = target;
 
-    /// <summary>Adds an object authorization rule for a type.</summary>
+    /// <summary>Adds an object authorization rule for a type; a second rule for the same action is refused.</summary>
     public static void AddRule(Type objectType, IAuthorizationRule rule)
     {
         lock (TypeRules)
         {
             if (!TypeRules.TryGetValue(objectType, out var rules)) TypeRules[objectType] = rules = new();
+            if (rules.Any(r => r.Action == rule.Action && r.Element?.Name == rule.Element?.Name))
+                throw new ArgumentException($"{objectType.Name} already has a {rule.Action} rule", nameof(rule));
             rules.Add(rule);
         }
     }
