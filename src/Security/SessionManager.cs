@@ -61,12 +61,12 @@ public class SessionManager
     /// </summary>
     private void ClearAppClientContext()
     {
-        var dcompasct = _applicationContext.ClientContext;
-        dcompasct.Remove("BranchGuid");
-        dcompasct.Remove("VarBase");
-        dcompasct.Remove("VarCat");
-        dcompasct.Remove("VarPrivate");
-        dcompasct.Remove("VarToken");
+        var clientContext = _applicationContext.ClientContext;
+        clientContext.Remove("BranchGuid");
+        clientContext.Remove("VarBase");
+        clientContext.Remove("VarCat");
+        clientContext.Remove("VarPrivate");
+        clientContext.Remove("VarToken");
 
     }
     #endregion
@@ -87,12 +87,12 @@ public class SessionManager
             securityPinCode = new SecurityPin(securityPinCode.SecurityPINCode, item.BranchIdGuid, item.VarToken, item.VarPrivate, item.VarCat, item.VarBase, item.Verified);
             claimsIdentity = item.GetIdentity(securityPinCode, claimsIdentity);
 
-            var dcompasct = _applicationContext.ClientContext;
-            dcompasct.Add("BranchGuid", item.BranchIdGuid);
-            dcompasct.Add("VarBase", item.VarBase);
-            dcompasct.Add("VarCat", item.VarCat);
-            dcompasct.Add("VarPrivate", item.VarPrivate);
-            dcompasct.Add("VarToken", item.VarToken);
+            var clientContext = _applicationContext.ClientContext;
+            clientContext.Add("BranchGuid", item.BranchIdGuid);
+            clientContext.Add("VarBase", item.VarBase);
+            clientContext.Add("VarCat", item.VarCat);
+            clientContext.Add("VarPrivate", item.VarPrivate);
+            clientContext.Add("VarToken", item.VarToken);
         }
         return securityPinCode;
 
