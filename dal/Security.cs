@@ -11,7 +11,7 @@ public interface ISecurityPin
 
 public class SecurityPinDto
 {
-    public PinCodeVerification Varified { get; set; }
+    public PinCodeVerification Verified { get; set; }
     public Guid BranchIdGuid { get; set; }
     public string VarBase { get; set; } = string.Empty;
     public string VarCat { get; set; } = string.Empty;

@@ -53,13 +53,13 @@ public class SecurityPinDal(string connectionString) : PgDal(connectionString), 
         "SELECT branch_guid, var_base, var_cat, var_private, var_token FROM branches WHERE pin_hash = @pin",
         r => new SecurityPinDto
         {
-            Varified = PinCodeVerification.Verified,
+            Verified = PinCodeVerification.Verified,
             BranchIdGuid = r.GetGuid(0),
             VarBase = r.GetString(1),
             VarCat = r.GetString(2),
             VarPrivate = r.GetString(3),
             VarToken = r.GetString(4)
-        }, ("pin", securityPinCodeBytes)).FirstOrDefault() ?? new() { Varified = PinCodeVerification.Unverified };
+        }, ("pin", securityPinCodeBytes)).FirstOrDefault() ?? new() { Verified = PinCodeVerification.Unverified };
 }
 
 /// <summary>

@@ -98,9 +98,9 @@ public class SecurityPinValidator : ReadOnlyBase<SecurityPinValidator>, ISecurit
 
         // A missing row or any state other than Verified leaves Verified at its default value,
         // which PinVerify treats as failure.
-        if (item != null && item.Varified == PinCodeVerification.Verified)
+        if (item != null && item.Verified == PinCodeVerification.Verified)
         {
-            Verified = item.Varified;
+            Verified = item.Verified;
             VarToken = item.VarToken;
             VarPrivate = item.VarPrivate;
             VarCat = item.VarCat;
