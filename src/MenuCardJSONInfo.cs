@@ -41,10 +41,8 @@ namespace GardeTro.Library
         [Fetch]
         void Fetch(string menu, [Inject] IMenuCardJSONInfoDal dal)
         {
-            MenuCardJSONInfoDto result = null;
-
             // The result is dereferenced without a check, so the DAL must return a non-null DTO.
-            result = dal.Fetch(menu);
+            var result = dal.Fetch(menu);
             JsonResult = result.JsonResult;
             PathAndFile = result.PathAndFile;
         }

@@ -19,10 +19,9 @@ namespace GardeTro.Library
         }
         public bool HasExpand(int parentmenucardId)
         {
-            // If no item has that id, tes is null and reading HasExpand throws
+            // If no item has that id, FirstOrDefault returns null and reading HasExpand throws
             // NullReferenceException.
-            var tes = this.Where(p => p.MenuCardId == parentmenucardId).FirstOrDefault();
-            return tes.HasExpand;
+            return this.Where(p => p.MenuCardId == parentmenucardId).FirstOrDefault().HasExpand;
         }
 
         #region Data Access
